@@ -1,11 +1,31 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
+using System.Windows.Interop;
+using Microsoft.Win32;
+using PurrClick.Core;
 
 namespace PurrClick.App;
 
 public partial class MainWindow : Window
 {
+    /// <summary>
+    /// Indented, so that a configuration written back stays readable and editable by hand.
+    /// </summary>
+    private static readonly JsonSerializerOptions ConfigurationWriteOptions = new()
+    {
+        WriteIndented = true
+    };
     private readonly PurrClickSettingsStore settingsStore = new();
+    private readonly RecentConfigurationStore recentConfigurationStore = new();
     private PurrClickSettings settings;
+    private string? configurationPath;
+    private AutomationConfiguration? configuration;
 
     public MainWindow()
     {
@@ -13,6 +33,126 @@ public partial class MainWindow : Window
         settings = settingsStore.Load();
         UiLocalizer.SetLanguage(settings.LanguageCode);
         UiLocalizer.Apply(this);
+        RefreshRecentConfigurations();
+        // The own handle exists only once the window has a source, and it is left out of the list.
+        SourceInitialized += (_, _) => RefreshTargetWindows();
+    }
+
+    private nint OwnHandle => new WindowInteropHelper(this).Handle;
+
+    private TargetWindow? SelectedTarget => TargetWindowComboBox.SelectedItem as TargetWindow;
+
+    private void RefreshTargetWindows()
+    {
+        TargetWindowComboBox.ItemsSource = WindowEnumerator.GetApplicationWindows(OwnHandle);
+    }
+
+    private void RefreshRecentConfigurations()
+    {
+        RecentConfigurationsListBox.ItemsSource = recentConfigurationStore.Load();
+    }
+
+    private void RefreshButton_Click(object sender, RoutedEventArgs e) => RefreshTargetWindows();
+
+    private async void OpenConfigurationButton_Click(object sender, RoutedEventArgs e)
+    {
+        var dialog = new OpenFileDialog
+        {
+            Filter = UiLocalizer.Text("main.open.filter")
+        };
+        if (dialog.ShowDialog(this) == true)
+        {
+            await OpenConfigurationAsync(dialog.FileName);
+        }
+    }
+
+    private async void RecentConfigurationsListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+    {
+        if (RecentConfigurationsListBox.SelectedItem is not RecentConfigurationEntry entry)
+        {
+            return;
+        }
+
+        // The target is selected first, so that opening records the same process name again.
+        var target = TargetWindowComboBox.Items.OfType<TargetWindow>().FirstOrDefault(window =>
+            !string.IsNullOrEmpty(entry.TargetProcessName) &&
+            string.Equals(window.ProcessName, entry.TargetProcessName, StringComparison.OrdinalIgnoreCase));
+        if (target is not null)
+        {
+            TargetWindowComboBox.SelectedItem = target;
+        }
+
+        await OpenConfigurationAsync(entry.Path);
+    }
+
+    /// <summary>
+    /// The reader falls back on bad values, so only a file that cannot be read or parsed at all
+    /// ends here as an error; a file that is gone also leaves the recent list.
+    /// </summary>
+    private async Task OpenConfigurationAsync(string path)
+    {
+        try
+        {
+            AutomationConfigurationLoadResult result;
+            await using (var stream = File.OpenRead(path))
+            {
+                result = await AutomationConfigurationJsonReader.ReadAsync(stream, CancellationToken.None);
+            }
+
+            configurationPath = path;
+            configuration = result.Configuration;
+            ScriptDescriptionButton.IsEnabled = true;
+            StatusTextBlock.Text = string.Join(
+                Environment.NewLine,
+                result.Issues
+                    .Select(issue => UiLocalizer.Text(
+                        "main.status.issue",
+                        issue.Path,
+                        UiLocalizer.Text($"ConfigurationLoadIssue{issue.Kind}")))
+                    .Prepend(UiLocalizer.Text("main.status.opened", Path.GetFileName(path), configuration.Steps.Count)));
+            recentConfigurationStore.Add(path, SelectedTarget?.ProcessName ?? string.Empty);
+        }
+        catch (Exception exception)
+        {
+            StatusTextBlock.Text = UiLocalizer.ErrorText(exception);
+            if (exception is FileNotFoundException or DirectoryNotFoundException)
+            {
+                recentConfigurationStore.Remove(path);
+            }
+        }
+
+        RefreshRecentConfigurations();
+    }
+
+    private async void ScriptDescriptionButton_Click(object sender, RoutedEventArgs e)
+    {
+        if (configuration is null || configurationPath is null)
+        {
+            return;
+        }
+
+        var dialog = new ScriptDescriptionDialog(configuration.ScriptDescription)
+        {
+            Owner = this
+        };
+        if (dialog.ShowDialog() != true)
+        {
+            return;
+        }
+
+        // The record's property names are the names the reader reads, so the file reads back as
+        // written.
+        var updated = configuration with { ScriptDescription = dialog.Description };
+        try
+        {
+            await File.WriteAllTextAsync(configurationPath, JsonSerializer.Serialize(updated, ConfigurationWriteOptions));
+            configuration = updated;
+            StatusTextBlock.Text = UiLocalizer.Text("main.status.saved", Path.GetFileName(configurationPath));
+        }
+        catch (Exception exception)
+        {
+            StatusTextBlock.Text = UiLocalizer.ErrorText(exception);
+        }
     }
 
     private void SettingsButton_Click(object sender, RoutedEventArgs e)
