@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -21,11 +22,20 @@ public partial class MainWindow : Window
     {
         WriteIndented = true
     };
+    /// <summary>
+    /// The compatibility test's input when no configuration is open: a left click at the centre.
+    /// </summary>
+    private static readonly SavedAutomationStep CompatibilityTestClick = new(0, 0, 0, string.Empty, 0.5, 0.5, 1, 0, 0);
     private readonly PurrClickSettingsStore settingsStore = new();
     private readonly RecentConfigurationStore recentConfigurationStore = new();
     private PurrClickSettings settings;
     private string? configurationPath;
     private AutomationConfiguration? configuration;
+    /// <summary>
+    /// Candidates confirmed in the settings dialog, kept for this run only: the settings file has
+    /// no field for them.
+    /// </summary>
+    private readonly Dictionary<InputDeliveryMode, string> confirmedCompatibility = new();
 
     public MainWindow()
     {
@@ -165,7 +175,26 @@ public partial class MainWindow : Window
         {
             Owner = this
         };
-        if (dialog.ShowDialog() != true)
+        // Without a target there is nothing to test, and the dialog shows testing as unavailable.
+        if (SelectedTarget is { } target)
+        {
+            var step = configuration?.Steps.FirstOrDefault() ?? CompatibilityTestClick;
+            dialog.ConfigureCompatibility(
+                step.InputTypeIndex,
+                step.InputTypeIndex == 1
+                    ? UiLocalizer.Text("main.compatibility.key", step.KeyboardKey, target.DisplayText)
+                    : UiLocalizer.Text($"main.compatibility.mouse.{step.MouseButtonIndex}", target.DisplayText),
+                (_, candidate) => TestCompatibilityAsync(target, candidate, step),
+                mode => confirmedCompatibility.GetValueOrDefault(mode));
+        }
+
+        var confirmed = dialog.ShowDialog() == true;
+        foreach (var (mode, candidate) in dialog.ConfirmedCompatibility)
+        {
+            confirmedCompatibility[mode] = candidate;
+        }
+
+        if (!confirmed)
         {
             return;
         }
@@ -179,6 +208,17 @@ public partial class MainWindow : Window
         // Apply re-reads every keyed text, so the window switches language without being rebuilt.
         UiLocalizer.SetLanguage(settings.LanguageCode);
         UiLocalizer.Apply(this);
+    }
+
+    /// <summary>
+    /// The target is found again first, since the window may have closed or changed its handle
+    /// since it was picked.
+    /// </summary>
+    private async Task TestCompatibilityAsync(TargetWindow target, string candidate, SavedAutomationStep step)
+    {
+        var restored = WindowEnumerator.TryRestoreWindow(target, OwnHandle)
+                       ?? throw new InvalidOperationException("main.compatibility.target-gone");
+        await Task.Run(() => InputCompatibilityTester.Deliver(restored.Handle, candidate, step));
     }
 
     private void UsageGuideButton_Click(object sender, RoutedEventArgs e)

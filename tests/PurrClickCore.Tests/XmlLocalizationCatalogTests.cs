@@ -73,6 +73,20 @@ public class XmlLocalizationCatalogTests
         Assert.Equal("First release", catalog.GetReleaseHistory("en-US")[0].Label);
     }
 
+    [Theory]
+    [InlineData(InputDeliveryMode.BackgroundWindowMessage, 0)]
+    [InlineData(InputDeliveryMode.BackgroundWindowMessage, 1)]
+    [InlineData(InputDeliveryMode.ForegroundSendInput, 0)]
+    [InlineData(InputDeliveryMode.ForegroundSendInput, 1)]
+    public void EveryCompatibilityCandidateIsNamedInTheCatalogue(InputDeliveryMode mode, int inputType)
+    {
+        var catalog = LoadShipped();
+        var candidates = InputCompatibilityModes.Candidates(mode, inputType);
+
+        Assert.NotEmpty(candidates);
+        Assert.All(candidates, candidate => Assert.True(catalog.ContainsKey(InputCompatibilityModes.NameKey(candidate))));
+    }
+
     [Fact]
     public void BothLanguagesHoldTheSameKeys()
     {
