@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -26,6 +28,7 @@ public partial class MainWindow : Window
     /// The compatibility test's input when no configuration is open: a left click at the centre.
     /// </summary>
     private static readonly SavedAutomationStep CompatibilityTestClick = new(0, 0, 0, string.Empty, 0.5, 0.5, 1, 0, 0);
+    private static readonly HttpClient UpdateClient = new();
     private readonly PurrClickSettingsStore settingsStore = new();
     private readonly RecentConfigurationStore recentConfigurationStore = new();
     private PurrClickSettings settings;
@@ -165,7 +168,7 @@ public partial class MainWindow : Window
         }
     }
 
-    private void SettingsButton_Click(object sender, RoutedEventArgs e)
+    private async void SettingsButton_Click(object sender, RoutedEventArgs e)
     {
         var dialog = new SettingsDialog(
             settings.InputMode,
@@ -208,6 +211,43 @@ public partial class MainWindow : Window
         // Apply re-reads every keyed text, so the window switches language without being rebuilt.
         UiLocalizer.SetLanguage(settings.LanguageCode);
         UiLocalizer.Apply(this);
+        if (dialog.UpdateRequested)
+        {
+            await CheckForUpdatesAsync();
+        }
+    }
+
+    /// <summary>
+    /// Every failure, from the network to a manifest that Parse rejects, ends in one message;
+    /// ErrorText translates the policy's message key.
+    /// </summary>
+    private async Task CheckForUpdatesAsync()
+    {
+        var title = UiLocalizer.Text("main.update.title");
+        try
+        {
+            var manifest = ApplicationUpdateManifestPolicy.Parse(await UpdateClient.GetStringAsync(AppInfo.UpdateManifestUrl));
+            var decision = ApplicationUpdateManifestPolicy.Decide(manifest, AppInfo.Version);
+            if (decision is null)
+            {
+                MessageBox.Show(this, UiLocalizer.Text("main.update.none", AppInfo.Version), title,
+                    MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+
+            var message = UiLocalizer.Text(
+                decision.IsRequired ? "main.update.required" : "main.update.available",
+                decision.LatestVersion,
+                ApplicationUpdateManifestPolicy.SelectNotes(manifest, UiLocalizer.CurrentLanguageCode));
+            if (MessageBox.Show(this, message, title, MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
+            {
+                Process.Start(new ProcessStartInfo(manifest.DownloadUrl) { UseShellExecute = true });
+            }
+        }
+        catch (Exception exception)
+        {
+            MessageBox.Show(this, UiLocalizer.ErrorText(exception), title, MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
     }
 
     /// <summary>
