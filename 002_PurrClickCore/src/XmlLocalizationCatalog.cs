@@ -65,8 +65,9 @@ public sealed class XmlLocalizationCatalog
             .Select(element => new LocalizationLanguage(Required(element, "code"), Required(element, "name")))
             .ToList()
             .AsReadOnly();
+        var defaultAttribute = Required(root, "default");
         var defaultLanguageCode = languages
-            .FirstOrDefault(language => string.Equals(language.Code, Required(root, "default"), StringComparison.OrdinalIgnoreCase))
+            .FirstOrDefault(language => string.Equals(language.Code, defaultAttribute, StringComparison.OrdinalIgnoreCase))
             ?.Code ?? throw new InvalidDataException("Localization default language is missing.");
         var texts = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
         var releases = new Dictionary<string, ReadOnlyCollection<LocalizedRelease>>(StringComparer.OrdinalIgnoreCase);
