@@ -74,16 +74,16 @@ public class XmlLocalizationCatalogTests
     }
 
     [Theory]
-    [InlineData(InputDeliveryMode.BackgroundWindowMessage, 0)]
-    [InlineData(InputDeliveryMode.BackgroundWindowMessage, 1)]
-    [InlineData(InputDeliveryMode.ForegroundSendInput, 0)]
-    [InlineData(InputDeliveryMode.ForegroundSendInput, 1)]
-    public void EveryCompatibilityCandidateIsNamedInTheCatalogue(InputDeliveryMode mode, int inputType)
+    [InlineData(InputDeliveryMode.BackgroundWindowMessage, 0, "PostMessage SendMessage")]
+    [InlineData(InputDeliveryMode.BackgroundWindowMessage, 1, "PostMessage SendMessage")]
+    [InlineData(InputDeliveryMode.ForegroundSendInput, 0, "SendInput")]
+    [InlineData(InputDeliveryMode.ForegroundSendInput, 1, "SendInputVirtualKey SendInputScanCode")]
+    public void EveryCompatibilityCandidateIsNamedInTheCatalogue(InputDeliveryMode mode, int inputType, string expected)
     {
         var catalog = LoadShipped();
         var candidates = InputCompatibilityModes.Candidates(mode, inputType);
 
-        Assert.NotEmpty(candidates);
+        Assert.Equal(expected.Split(' '), candidates);
         Assert.All(candidates, candidate => Assert.True(catalog.ContainsKey(InputCompatibilityModes.NameKey(candidate))));
     }
 
