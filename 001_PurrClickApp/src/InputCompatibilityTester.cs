@@ -13,7 +13,9 @@ namespace PurrClick.App;
 internal static class InputCompatibilityTester
 {
     /// <summary>
-    /// Window messages and SendInput flags for MouseButtonIndex 0 (left), 1 (right) and 2 (middle).
+    /// The window messages for MouseButtonIndex 0 (left), 1 (right) and 2 (middle), with the
+    /// wParam key state that says the button is down; MouseInputFlags holds SendInput's flags in
+    /// the same order.
     /// </summary>
     private static readonly (uint Down, uint Up, nint KeyState)[] MouseMessages =
     [
@@ -55,10 +57,10 @@ internal static class InputCompatibilityTester
         {
             // Key messages carry the repeat count and scan code; the up message also sets the
             // previous-state and transition bits, as a real key release does.
+            var mouse = MouseMessages[step.MouseButtonIndex];
             var (down, up, downWParam, lParam) = isKey
                 ? (KeyDownMessage, KeyUpMessage, (nint)virtualKey, (nint)(1 | (scanCode << 16)))
-                : (MouseMessages[step.MouseButtonIndex].Down, MouseMessages[step.MouseButtonIndex].Up,
-                    MouseMessages[step.MouseButtonIndex].KeyState, (nint)((point.Y << 16) | (point.X & 0xFFFF)));
+                : (mouse.Down, mouse.Up, mouse.KeyState, (nint)((point.Y << 16) | (point.X & 0xFFFF)));
             var upWParam = isKey ? downWParam : 0;
             var upLParam = isKey ? lParam | unchecked((nint)0xC0000000) : lParam;
             if (candidate == InputCompatibilityModes.SendMessage)

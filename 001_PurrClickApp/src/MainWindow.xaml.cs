@@ -31,14 +31,14 @@ public partial class MainWindow : Window
     private static readonly HttpClient UpdateClient = new();
     private readonly PurrClickSettingsStore settingsStore = new();
     private readonly RecentConfigurationStore recentConfigurationStore = new();
-    private PurrClickSettings settings;
-    private string? configurationPath;
-    private AutomationConfiguration? configuration;
     /// <summary>
     /// Candidates confirmed in the settings dialog, kept for this run only: the settings file has
     /// no field for them.
     /// </summary>
     private readonly Dictionary<InputDeliveryMode, string> confirmedCompatibility = new();
+    private PurrClickSettings settings;
+    private string? configurationPath;
+    private AutomationConfiguration? configuration;
 
     public MainWindow()
     {
