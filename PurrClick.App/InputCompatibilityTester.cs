@@ -59,8 +59,8 @@ internal static class InputCompatibilityTester
             // previous-state and transition bits, as a real key release does.
             var mouse = MouseMessages[step.MouseButtonIndex];
             var (down, up, downWParam, lParam) = isKey
-                ? (KeyDownMessage, KeyUpMessage, (nint)virtualKey, (nint)(1 | (scanCode << 16)))
-                : (mouse.Down, mouse.Up, mouse.KeyState, (nint)((point.Y << 16) | (point.X & 0xFFFF)));
+                ? (KeyDownMessage, KeyUpMessage, virtualKey, 1 | (scanCode << 16))
+                : (mouse.Down, mouse.Up, mouse.KeyState, (point.Y << 16) | (point.X & 0xFFFF));
             var upWParam = isKey ? downWParam : 0;
             var upLParam = isKey ? lParam | unchecked((nint)0xC0000000) : lParam;
             if (candidate == InputCompatibilityModes.SendMessage)

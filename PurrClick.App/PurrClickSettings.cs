@@ -71,7 +71,7 @@ internal sealed class PurrClickSettingsStore
     /// <summary>
     /// Runs on both load and save, so what Save writes is always normalized. Any input mode other
     /// than ForegroundSendInput becomes BackgroundWindowMessage, an undefined preview mode becomes
-    /// AutoCompatible, and a cycle the throttle rejects becomes 200, the same as Default.
+    /// AutoCompatible, and a cycle the throttle rejects becomes Default's.
     /// </summary>
     private static PurrClickSettings Normalize(PurrClickSettings? settings)
     {
@@ -86,7 +86,7 @@ internal sealed class PurrClickSettingsStore
                     : PreviewCaptureMode.AutoCompatible,
                 LoopMinimumCycleMs: LoopCycleThrottle.IsValidMinimumCycleMs(settings.LoopMinimumCycleMs)
                     ? settings.LoopMinimumCycleMs
-                    : 200,
+                    : PurrClickSettings.Default.LoopMinimumCycleMs,
                 LanguageCode: UiLocalizer.NormalizeLanguageCode(settings.LanguageCode));
     }
 }

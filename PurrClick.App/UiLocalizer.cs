@@ -209,7 +209,7 @@ public static class UiLocalizer
 
         // Visual children cover template parts; logical children cover content not yet in the
         // visual tree, such as items in collapsed or unloaded panels.
-        if (parent is Visual visual)
+        if (parent is Visual)
         {
             var childCount = VisualTreeHelper.GetChildrenCount(parent);
             for (var index = 0; index < childCount; index++)

@@ -149,12 +149,11 @@ internal static class WindowEnumerator
         }
 
         // As a fallback, find any window that matches the same title across all processes
-        var fallbackMatch = windows.FirstOrDefault(
+        return windows.FirstOrDefault(
             window => string.Equals(
                 window.Title,
                 savedTarget.Title,
                 StringComparison.CurrentCulture));
-        return fallbackMatch;
     }
 
     /// <summary>
@@ -187,15 +186,15 @@ internal static class WindowEnumerator
         var result = new List<ProcessTarget>();
         // Every Process is disposed in finally, including ones skipped because they exited between
         // listing and reading their properties.
-        foreach (var p in Process.GetProcesses())
+        foreach (var process in Process.GetProcesses())
         {
             try
             {
                 result.Add(new ProcessTarget(
-                    p.Id,
-                    p.ProcessName,
-                    p.MainWindowHandle,
-                    p.MainWindowTitle));
+                    process.Id,
+                    process.ProcessName,
+                    process.MainWindowHandle,
+                    process.MainWindowTitle));
             }
             catch (InvalidOperationException)
             {
@@ -203,7 +202,7 @@ internal static class WindowEnumerator
             }
             finally
             {
-                p.Dispose();
+                process.Dispose();
             }
         }
 

@@ -61,11 +61,10 @@ internal static class AutomationConfigurationJsonReader
             AddIssueOnce(issues, "StopHotkey", ConfigurationLoadIssueKind.InvalidValue);
         }
 
-        var loopModeValue = ReadInt(root, "LoopMode", "LoopMode", 0,
-            value => value is >= 0 and <= 2, issues);
         // The validator keeps the value within 0 to 2 before the cast, and any other number
         // becomes 0.
-        var loopMode = (LoopExecutionMode)loopModeValue;
+        var loopMode = (LoopExecutionMode)ReadInt(root, "LoopMode", "LoopMode", 0,
+            value => value is >= 0 and <= 2, issues);
         // LoopMode must be read before LoopValue, because both the fallback (60 for Duration, 1
         // for every other mode) and the validation of LoopValue depend on the resolved mode.
         var fallbackLoopValue = loopMode == LoopExecutionMode.Duration ? 60 : 1;
